@@ -217,7 +217,7 @@ namespace Welririx.GIS
 
                     DataSet ds = null;
 
-                    rtn = m_dEngine.ExecSQL(strSQL, ref ds);
+                    rtn = m_dEngine.ExecSQL(strSQL, out ds);
                     rtn += this.ConvertDataSetToGISRecords(ds, sTable, DataInconsistencyType.BadData, records);
                 }
                 catch (Exception ex)
@@ -271,7 +271,7 @@ namespace Welririx.GIS
 
             DataSet ds = null;
 
-            if (m_dEngine.ExecSQL(strSQL, ref ds).IsSuccess)
+            if (m_dEngine.ExecSQL(strSQL, out ds).IsSuccess)
             {
                 strSQL = string.Format("ALTER TABLE {0} DROP COLUMN {1}", strTableName, sExtendedField);
 
@@ -295,7 +295,7 @@ namespace Welririx.GIS
 
             DataSet ds = null;
 
-            if (m_dEngine.ExecSQL(strSQL, ref ds).IsSuccess)
+            if (m_dEngine.ExecSQL(strSQL, out ds).IsSuccess)
             {
                 DataTable dt = ds.Tables[0];
 
@@ -388,7 +388,7 @@ namespace Welririx.GIS
                     oSelect,
                     ProductFamily,
                     Columns[i].ToString(),
-                    ref sDbPath);
+                    out sDbPath);
 
                 // A resolved path with no dot means the column could not be mapped to a physical
                 // table, and that stops the select with an exception.
@@ -791,7 +791,7 @@ namespace Welririx.GIS
             string Column = String.Format("{0}.{1}", CommonID, "IsCurrent");
             oWhere.Add(new IDOperativeByCommonID(ProductFamily, Column, ComparisonOperator.EqualTo, "Y"));
 
-            result = ServerApplication.GenerateSQL(oPntAsset.GetProvider(), oSelect, oWhere, ref sSQL);
+            result = ServerApplication.GenerateSQL(oPntAsset.GetProvider(), oSelect, oWhere, out sSQL);
             return result;
         }
 
@@ -801,7 +801,7 @@ namespace Welririx.GIS
             sSQL = null;
             DBOperativeCollection oWhere = new DBOperativeCollection();
             MirGISOrphansWhereItemInit(oWhere);
-            result = ServerApplication.GenerateSQL(oMirComp.GetProvider(), oSelect, oWhere, ref sSQL);
+            result = ServerApplication.GenerateSQL(oMirComp.GetProvider(), oSelect, oWhere, out sSQL);
             return result;
         }
 
@@ -812,7 +812,7 @@ namespace Welririx.GIS
             DBOperativeCollection oWhere = new DBOperativeCollection();
             WhereItemInit(oWhere);
             WhereSameKey(oWhere);
-            result = ServerApplication.GenerateSQL(oMirComp.GetProvider(), oSelect, oWhere, ref sSQL);
+            result = ServerApplication.GenerateSQL(oMirComp.GetProvider(), oSelect, oWhere, out sSQL);
             return result;
         }
 

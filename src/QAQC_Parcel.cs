@@ -132,11 +132,11 @@ namespace Welririx.GIS
 					// For example, UnitID1 values A, A, B give the two A rows, because group by
 					// with having count > 1 keeps only duplicated IDs.
 					string sSQL = "select * from {0}.{1} where {2} = '{3}' AND {4} in (select {5} from {6}.{7} where {8} = '{9}' group by {10} having count({11}) > 1)";
-					sSQL = string.Format(sSQL, m_sMirProductFamily, MIRCOMP, m_sLayerName, sFeatureClass, 
-						m_sMirUnitID1, m_sMirUnitID1, m_sMirProductFamily, MIRCOMP, 
+					sSQL = string.Format(sSQL, m_sMirProductFamily, m_sMirComp, m_sLayerName, sFeatureClass, 
+						m_sMirUnitID1, m_sMirUnitID1, m_sMirProductFamily, m_sMirComp, 
 						m_sLayerName, sFeatureClass, m_sMirUnitID1, m_sMirUnitID1);
 					DataSet ds = null;
-					result = this.m_dEngine.ExecSQL(sSQL, ref ds);
+					result = this.m_dEngine.ExecSQL(sSQL, out ds);
                     // += keeps the exec result, so a failure in either step is reported.
                     result += this.ConvertDataSetToGISRecords(ds, dt, DataInconsistencyType.CurrentFlagMissed, records);
 				}

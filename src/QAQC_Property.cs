@@ -173,7 +173,7 @@ namespace Welririx.GIS
                     DataSet oResult = null;
                     // ExecSQL's result replaces the base result, so any warning from
                     // base.QueryVersionSetup is not carried forward.
-                    ecRslt = m_dEngine.ExecSQL(sSQL, ref oResult);
+                    ecRslt = m_dEngine.ExecSQL(sSQL, out oResult);
                     ecRslt += ConvertDataSetToGISRecords(oResult, oSchemaTable,
                         DataInconsistencyType.VersionDiscrepancy, records);
                 }
@@ -335,7 +335,7 @@ namespace Welririx.GIS
 			// Together with IsCurrent, this limits the full scan to current rows and, when a
 			// unit-type filter is set, to that type.
 			WhereUnittype(oWhere);
-			ecRslt = ServerApplication.GenerateSQL(oPntAsset.GetProvider(), oSelect, oWhere, ref sSQL);
+			ecRslt = ServerApplication.GenerateSQL(oPntAsset.GetProvider(), oSelect, oWhere, out sSQL);
 
 			return ecRslt;
 		}
@@ -348,7 +348,7 @@ namespace Welririx.GIS
 			// The result of MirGISOrphansWhereItemInit is overwritten by GenerateSQL, so only the
 			// SQL generation status is returned.
 			ecRslt = MirGISOrphansWhereItemInit(oWhere);
-			ecRslt = ServerApplication.GenerateSQL(oMirComp.GetProvider(), oSelect, oWhere, ref sSQL);
+			ecRslt = ServerApplication.GenerateSQL(oMirComp.GetProvider(), oSelect, oWhere, out sSQL);
 			
 			return ecRslt;			
 		}
@@ -362,7 +362,7 @@ namespace Welririx.GIS
 			// The valid-key condition is added first, then key equality, so both apply to the
 			// generated select.
 			WhereSameKey(oWhere);
-			ecRslt = ServerApplication.GenerateSQL(oMirComp.GetProvider(), oSelect, oWhere, ref sSQL);
+			ecRslt = ServerApplication.GenerateSQL(oMirComp.GetProvider(), oSelect, oWhere, out sSQL);
 			return ecRslt;
 		}
 

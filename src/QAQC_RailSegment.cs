@@ -30,7 +30,7 @@ namespace Welririx.GIS
 		{		
 			var ecRslt = Result.Success;
 			// The second unit ID is added ahead of the base columns.
-			var sColumn = string.Format(@"{0}.{1}", CommonID, this.m_sUnitID2);
+			var sColumn = string.Format(@"{0}.{1}", CommonID, m_sUnitID2);
 			this.Columns.Add(sColumn);
 			
 			return base.SelectItemInit();

@@ -155,7 +155,7 @@ namespace Welririx.GIS
                           m_sMirUnitID1, m_sMirUnitID1);
 
                     DataSet oResult = null;
-                    ecRslt = m_dEngine.ExecSQL(sSQL, ref oResult);
+                    ecRslt = m_dEngine.ExecSQL(sSQL, out oResult);
                     ecRslt += ConvertDataSetToGISRecords(oResult, oSchemaTable,
                         DataInconsistencyType.VersionDiscrepancy, records);
                 }
@@ -188,7 +188,7 @@ namespace Welririx.GIS
 			var sColumn = string.Format(@"{0}.{1}", CommonID, @"IsCurrent");
 			oWhere.Add(new IDOperativeByCommonID(ProductFamily, sColumn, ComparisonOperator.EqualsTo, @"Y"));
 			WhereUnittype(oWhere);
-			ecRslt = ServerApplication.GenerateSQL(oPntAsset.GetProvider(), oSelect, oWhere, ref sSQL);
+			ecRslt = ServerApplication.GenerateSQL(oPntAsset.GetProvider(), oSelect, oWhere, out sSQL);
 
 			return ecRslt;
 		}
@@ -329,11 +329,11 @@ namespace Welririx.GIS
 		{
 			if (this.LayerHasUnitTypes())
 			{
-				var m_sMirUnitTyp1 = string.Format(@"{0}.{1}", this.MirCommonID, this.m_sMirUnittype);
+				var m_sMirUnitTyp1 = string.Format(@"{0}.{1}", this.MirCommonID, m_sMirUnittype);
 				// The unit type is compared against the roadway type column of the
 				// roadway-definition table, not the component's own column.
 				var m_sUnitType1 = string.Format(@"{0}.{1}", this.m_sRwDefnType, this.m_sRwDefnType);
-				oWhere.Add(new IDOperativeByCommonID(this.m_sMirProductFamily, m_sMirUnitTyp1, ComparisonOperator.EqualSimilarTo, this.ProductFamily, m_sUnitType1));
+				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, m_sMirUnitTyp1, ComparisonOperator.EqualSimilarTo, this.ProductFamily, m_sUnitType1));
 
 
 
@@ -347,10 +347,10 @@ namespace Welririx.GIS
 		{
 			if (this.LayerHasUnitTypes())
 			{
-				var m_sMirUnitTyp1 = string.Format(@"{0}.{1}", this.MirCommonID, this.m_sMirUnittype);
+				var m_sMirUnitTyp1 = string.Format(@"{0}.{1}", this.MirCommonID, m_sMirUnittype);
 
 				var m_sUnitType1 = string.Format(@"{0}.{1}", this.m_sRwDefnType, this.m_sRwDefnType);
-				oWhere.Add(new IDOperativeByCommonID(this.m_sMirProductFamily, m_sMirUnitTyp1, ComparisonOperator.NotEqual, this.ProductFamily, m_sUnitType1));
+				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, m_sMirUnitTyp1, ComparisonOperator.NotEqual, this.ProductFamily, m_sUnitType1));
 			}
 		}
 		protected override void WhereUnittype(DBOperativeCollection oWhere)

@@ -1,5 +1,5 @@
 using Welririx.Core.Business;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.GIS;
 
 
