@@ -31,7 +31,7 @@ namespace Welririx.Core
         public Result(long code, ResultSeverity sev, string msg, Exception ex) : this(code, sev, msg + " " + ex.Message) { }
 
         public static Result Success { get { return new Result(); } }
-        public static Result NoDataFound { get { return new Result { IsNoDataFound = true, Description = "No data found." }; } }
+        public static Result NoDataFound { get { return new Result { IsNoDataFound = true }; } }
 
         public bool IsSuccess { get { return Severity < ResultSeverity.Error; } }
         public bool HasFailed { get { return !IsSuccess; } }
