@@ -25,6 +25,7 @@ start() {
   fi
   (setsid /usr/sbin/mariadbd --user=mysql --datadir="$datadir" --socket="$socket" --skip-networking \
      --pid-file="$datadir/mariadbd.pid" --sql-mode=ORACLE --lower-case-table-names=1 \
+     --innodb-instant-alter-column-allowed=never \
      --log-error="$datadir/error.log" >/dev/null 2>&1 &)
   for _ in $(seq 60); do
     client -e "SELECT 1" >/dev/null 2>&1 && return 0
