@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Stand-in for the Welririx platform's Oracle database: MariaDB in Oracle mode.
 #   stubs/db.sh start   installs mariadb-server when missing, initialises and starts it
-#   stubs/db.sh load    (re)creates the schemas: stubs/sql/platform.sql, src/*.sql, stubs/sql/inventory.sql
+#   stubs/db.sh load [FILE...]  (re)creates the schemas: stubs/sql/platform.sql, src/*.sql,
+#                       stubs/sql/inventory.sql, then runs the SQL files given (sample rows)
 #   stubs/db.sh stop    stops the server this script started
 # Settings: WELRIRIX_DB_DIR (data, default /var/tmp/welririx-db) and WELRIRIX_DB_SOCKET (default
 # /run/welririx-db/mysqld.sock). The server listens on that socket only; the module reads its
@@ -36,7 +37,7 @@ start() {
 }
 
 load() {
-  for f in "$here/sql/platform.sql" "$here"/../src/*.sql "$here/sql/inventory.sql"; do
+  for f in "$here/sql/platform.sql" "$here"/../src/*.sql "$here/sql/inventory.sql" "$@"; do
     client < "$f"
   done
 }
@@ -46,4 +47,6 @@ stop() {
   for _ in $(seq 30); do [ -f "$datadir/mariadbd.pid" ] || return 0; sleep 1; done
 }
 
-"${1:-start}"
+cmd=${1:-start}
+shift || true
+"$cmd" "$@"
