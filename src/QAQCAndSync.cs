@@ -103,12 +103,16 @@ namespace Welririx.GIS
             try
             {
                 bool bBusy = false;
-                // The lock state is read before SetStatus, so the flag stored below reflects other
-                // users and not the lock this loop takes.
+                m_oHtBusys = new Hashtable();
+                // The lock state is read before SetStatus, and once per type, so the flag stored
+                // below reflects other users and not the lock this loop takes.
                 for (int i = 0; i < args.LayerArgsList.Count && result.IsSuccess; i++)
                 {
                     LayerArgs curLayer = args.LayerArgsList[i];
-                    busyObj.CheckStatus(curLayer.WelririxObjtype, out bBusy);
+                    if (m_oHtBusys.ContainsKey(curLayer.WelririxObjtype))
+                        bBusy = (bool)m_oHtBusys[curLayer.WelririxObjtype];
+                    else
+                        busyObj.CheckStatus(curLayer.WelririxObjtype, out bBusy);
                     if (!bBusy)
                     {
                         result += busyObj.SetStatus(curLayer.WelririxObjtype, true);
@@ -176,8 +180,8 @@ namespace Welririx.GIS
                     xml = ConvertToXML(records);
                 }
                 // A failure is turned into an exception so it reaches the catch block, which
-                // releases every layer's lock. Without that, a failed run would leave the layers
-                // locked.
+                // releases every layer's lock but another user's. Without that, a failed run would
+                // leave the layers locked.
                 if (!result.IsSuccess)
                 {
                     string sError = string.Concat("Exception in:", sMethod, result.Description);
@@ -206,7 +210,8 @@ namespace Welririx.GIS
                         result += oQAQC.RemoveMappedColumnsByType(sSBQAQCtype);
                     }
 
-                    result += busyObj.SetStatus(curLayer.WelririxObjtype, false);
+                    if (!Convert.ToBoolean(m_oHtBusys[curLayer.WelririxObjtype]))
+                        result += busyObj.SetStatus(curLayer.WelririxObjtype, false);
                 }
 
             }
@@ -216,7 +221,8 @@ namespace Welririx.GIS
                 for (int i = 0; i < args.LayerArgsList.Count; i++)
                 {
                     LayerArgs curLayer = args.LayerArgsList[i];
-                    result += busyObj.SetStatus(curLayer.WelririxObjtype, false);
+                    if (!Convert.ToBoolean(m_oHtBusys[curLayer.WelririxObjtype]))
+                        result += busyObj.SetStatus(curLayer.WelririxObjtype, false);
                 }
             }
             return result;
@@ -350,6 +356,8 @@ namespace Welririx.GIS
                     for (int i = 0; i < args.Records.Count && result.IsSuccess; i++)
                     {
                         GISRecord oRecord = args.Records[i];
+                        if (Convert.ToBoolean(m_oHtBusys[oRecord.Comptype]))
+                            continue;
                         if (oRecord.Comptype != 5001)
                         {
                             oRecordsNotType5001.Add(oRecord);
@@ -361,8 +369,7 @@ namespace Welririx.GIS
                     }
                     if (oRecordsNotType5001.Count > 0)
                     {
-                        // The busy flag of the first record's type decides for the whole group. A
-                        // group that mixes types is populated or skipped as one.
+                        // Records of busy types were left out above, so no group holds one.
                         if (Convert.ToBoolean(m_oHtBusys[oRecordsNotType5001[0].Comptype]) == false)
                         {
                             result += geo.PopulateMirRecords(oRecordsNotType5001);
@@ -918,7 +925,7 @@ namespace Welririx.GIS
                             IParcel oParcel = oComp as IParcel;
                             // The UNITID field is switched to inventory direction and given the
                             // inventory's ID, so the GIS side takes the versioned identifier. This
-                            // uses PRCLID for parcels, PROPID for property and ID for roads.
+                            // uses PRCLID for parcels, PROPID for property and UNITID for roads.
                             if (oParcel.Version > 1)
                             {
                                 GISField field = record.FindField("UNITID");
@@ -959,7 +966,7 @@ namespace Welririx.GIS
                                 if (field != null)
                                 {
                                     field.SyncDirection = SyncDirectionType.WelririxInventory;
-                                    field.Value = oComp.GetDataValue("ID");
+                                    field.Value = oComp.GetDataValue("UNITID");
                                 }
                             }
                             break;

@@ -52,17 +52,21 @@ namespace Welririx.AssetManagement
         }
     }
 
-    /// <summary>An end asset of a link, held in the link's UNITKEYn and UNITTYPEn columns.</summary>
+    /// <summary>
+    /// An end asset of a link, held in the link's UNITKEYn column; its type is the link's UnitIDType
+    /// or UnitID2Type.
+    /// </summary>
     public class AssetReference
     {
         private readonly BaseAsset m_oOwner;
-        private readonly string m_sKeyColumn, m_sTypeColumn;
+        private readonly string m_sKeyColumn;
+        private readonly int m_iEnd;
 
         public AssetReference(BaseAsset owner, int end)
         {
             m_oOwner = owner;
             m_sKeyColumn = "UNITKEY" + end;
-            m_sTypeColumn = "UNITTYPE" + end;
+            m_iEnd = end;
         }
 
         public int AssetKey
@@ -73,7 +77,7 @@ namespace Welririx.AssetManagement
 
         public Result LoadByKey()
         {
-            IComponent asset = Utilities.BuildEmptyInventory(Converter.CastToInt(m_oOwner.GetDataValue(m_sTypeColumn)), m_oOwner.UserInfo, null);
+            IComponent asset = Utilities.BuildEmptyInventory((m_iEnd == 1 ? m_oOwner.UnitIDType : m_oOwner.UnitID2Type).AssetType, m_oOwner.UserInfo, null);
             asset.PrimaryKey = AssetKey;
             Result r = asset.LoadByKey();
             return r.IsNoDataFound ? new Result(-1, ResultSeverity.Error, "No end asset with key " + AssetKey + ".") : r;
@@ -115,8 +119,19 @@ namespace Welririx.AssetManagement
             }
         }
 
-        /// <summary>End types set through UnitIDType and UnitID2Type are stored with the row.</summary>
-        public override Result Add() { StoreEndTypes(); return base.Add(); }
+        /// <summary>
+        /// End types set through UnitIDType and UnitID2Type are stored with the row. An
+        /// agency-defined asset also gets its common part, the ASSET row of the same COMPKEY.
+        /// </summary>
+        public override Result Add()
+        {
+            StoreEndTypes();
+            Result r = base.Add();
+            if (!r.IsSuccess || !IsAgencyDefined) return r;
+            var asset = (Component)ServerApplication.NewComponent("Welririx.AssetManagement.Asset", UserInfo);
+            asset.CopyFrom(this, true, false);
+            return r + asset.Insert();
+        }
         public override Result Update() { StoreEndTypes(); return base.Update(); }
 
         private void StoreEndTypes()

@@ -126,20 +126,36 @@ namespace Welririx.Core.Business
             Result r = Engine().ExecSQL("SELECT NEXTVAL(" + m_oTable.Owner + ".ZEQ_" + m_oTable.Name + ")", out DataSet ds);
             if (!r.IsSuccess) return r;
             PrimaryKey = Convert.ToInt32(ds.Tables[0].Rows[0][0]);
+            return Insert();
+        }
+
+        /// <summary>Inserts the row under the key it holds.</summary>
+        internal Result Insert()
+        {
             List<SchemaColumn> cols = StoredColumns().ToList();
             string sql = "INSERT INTO " + Qualified + " (" + string.Join(", ", cols.Select(c => c.Name)) + ") VALUES ("
                 + string.Join(", ", cols.Select((c, i) => "@p" + i)) + ")";
-            return Engine().ExecSQLNonSelect(sql, Parameters(cols.Select(c => GetDataValue(c.Name)).ToArray()));
+            return Engine().ExecSQLNonSelect(AsOracle + sql, Parameters(cols.Select(c => Stored(GetDataValue(c.Name))).ToArray()));
         }
 
+        /// <summary>Updates the row of the key; there must be one.</summary>
         public virtual Result Update()
         {
+            Result r = Engine().ExecSQL("SELECT 1 FROM " + Qualified + " WHERE " + m_oTable.KeyColumn + " = @p0", Parameters(new object[] { PrimaryKey }), out DataSet ds);
+            if (r.IsNoDataFound) return new Result(-1, ResultSeverity.Error, "No " + TableName + " row has the key " + PrimaryKey + ".");
             List<SchemaColumn> cols = StoredColumns().Where(c => c.Name != m_oTable.KeyColumn).ToList();
             string sql = "UPDATE " + Qualified + " SET " + string.Join(", ", cols.Select((c, i) => c.Name + " = @p" + i))
                 + " WHERE " + m_oTable.KeyColumn + " = @p" + cols.Count;
-            var values = cols.Select(c => GetDataValue(c.Name)).Append(PrimaryKey).ToArray();
-            return Engine().ExecSQLNonSelect(sql, Parameters(values));
+            var values = cols.Select(c => Stored(GetDataValue(c.Name))).Append(PrimaryKey).ToArray();
+            return r.IsSuccess ? Engine().ExecSQLNonSelect(AsOracle + sql, Parameters(values)) : r;
         }
+
+        /// <summary>
+        /// Writes are checked as Oracle checks them: a value that does not fit its column is an
+        /// error, and an empty string is NULL.
+        /// </summary>
+        private const string AsOracle = "SET STATEMENT sql_mode = 'ORACLE,STRICT_ALL_TABLES' FOR ";
+        private static object Stored(object value) { return value is string s && s.Length == 0 ? null : value; }
 
         public Result CopyFrom(IComponent source, bool copyKey, bool copyAll)
         {

@@ -219,6 +219,7 @@ namespace Welririx.Core.Data
         public string Owner { get; internal set; }
         public string Moniker { get; internal set; }
         public string ClassName { get; internal set; }
+        public string Filter { get; internal set; }
         public string KeyColumn { get; internal set; }
         public SchemaColumnCollection Columns { get; } = new SchemaColumnCollection();
         internal Dictionary<string, string> Aliases { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -262,7 +263,8 @@ namespace Welririx.Core.Data
                 var t = new SchemaTable
                 {
                     ProductFamily = Str(row["PRODUCTFAMILY"]), CommonID = Str(row["COMMONID"]), Name = Str(row["NAME"]).ToUpperInvariant(),
-                    Owner = Str(row["OWNER"]), Moniker = Str(row["MONIKER"]), ClassName = Str(row["CLASSNAME"])
+                    Owner = Str(row["OWNER"]), Moniker = Str(row["MONIKER"]), ClassName = Str(row["CLASSNAME"]),
+                    Filter = Str(row["FILTER"])
                 };
                 t.Owner = string.IsNullOrEmpty(t.Owner) ? t.ProductFamily.Replace('.', '_') : t.Owner;
                 var entries = aliases.Tables[0].Rows.Cast<DataRow>()

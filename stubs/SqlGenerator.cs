@@ -1,6 +1,7 @@
 // Stand-in for the Welririx platform's SQL generator. It writes
 //   SELECT <list> FROM <Owner>.<TABLE> <TABLE>[ INNER JOIN <Owner>.<T2> <T2> ON (1=1)]...[ WHERE <conditions>]
-// from operatives named by CommonID; the QAQC module cuts this text at FROM, INNER and WHERE.
+// from operatives named by CommonID; the QAQC module cuts this text at FROM, INNER and WHERE. The
+// WHERE starts with the join conditions and the dictionary's FILTER of each table used.
 // It is the one place where values are written into SQL text, as escaped literals.
 using System;
 using System.Collections;
@@ -131,6 +132,7 @@ namespace Welririx.Core.Data
                     columns.AddRange(SelectList(op));
                 string conditions = Conditions(where, " AND ");
                 var order = (orderBy ?? new DBOperativeCollection()).OfType<IDOperativeByCommonID>().SelectMany(SelectList).ToList();
+                m_aJoins.AddRange(m_aTables.Select(t => t.Filter).Where(f => f.Length > 0).Distinct());
                 if (m_aJoins.Count > 0)
                     conditions = string.Join(" AND ", m_aJoins) + (conditions.Length > 0 ? " AND " + conditions : "");
 

@@ -41,8 +41,14 @@ namespace Welririx.GIS.Tests
         public static void Insert(string table, object row)
         {
             var props = row.GetType().GetProperties();
-            Exec("INSERT INTO " + table + " (" + string.Join(", ", props.Select(p => p.Name)) + ") VALUES ("
-                + string.Join(", ", props.Select((p, i) => "@p" + i)) + ")", props.Select(p => p.GetValue(row)).ToArray());
+            Insert(table, props.ToDictionary(p => p.Name, p => p.GetValue(row)));
+        }
+
+        /// <summary>Inserts one row given as column names and values.</summary>
+        public static void Insert(string table, IDictionary<string, object> row)
+        {
+            Exec("INSERT INTO " + table + " (" + string.Join(", ", row.Keys) + ") VALUES ("
+                + string.Join(", ", row.Keys.Select((k, i) => "@p" + i)) + ")", row.Values.ToArray());
         }
 
         /// <summary>Empties the inventory, the mirror tables and the layer locks.</summary>
@@ -74,6 +80,24 @@ namespace Welririx.GIS.Tests
             return r;
         }
 
+        /// <summary>The record, sent back to be repaired as a finding of that type.</summary>
+        public static GISRecord As(this GISRecord r, DataInconsistencyType type, SyncDirectionType direction = SyncDirectionType.GISFeature)
+        {
+            r.DataInconsistencyType = type;
+            r.SyncDirectionType = direction;
+            return r;
+        }
+
+        /// <summary>Runs the synchronisation job as the host does, and reads the records it returns.</summary>
+        public static QAQCRecord[] Sync(params GISRecord[] records)
+        {
+            var collection = new GISRecordCollection();
+            collection.AddRange(records);
+            Welririx.Core.Result result = new QAQCAndSync().PerformSynchronization(collection, out string xml);
+            Assert.True(result.IsSuccess, result.Description);
+            return Findings(xml);
+        }
+
         public static LayerArgs Layer(int type, string table, string featureClass, QAQCDataSetType dataset, params FieldMapping[] mappings)
         {
             var layer = new LayerArgs
@@ -91,6 +115,17 @@ namespace Welririx.GIS.Tests
             args.LayerArgsList.AddRange(layers);
             args.Records.AddRange(records);
             return args;
+        }
+
+        /// <summary>Runs one-call QA/QC, or the four steps when given their cap on the findings.</summary>
+        public static Welririx.Core.Result Run(GISQAQCArgs args, int? stepsMax, out string types, out string[] xml)
+        {
+            var qaqc = new QAQCAndSync();
+            if (stepsMax == null) return qaqc.PerformQAQC(args, out types, out xml);
+            var result = qaqc.QAQC_1_CreateQAQCMirrorColumns(args);
+            result += qaqc.QAQC_2_PopulateMirTable(args);
+            result += qaqc.QAQC_3_RunQAQC(args, stepsMax.Value, out types, out xml);
+            return result + qaqc.QAQC_4_RemoveQAQCMirrorColumns(args);
         }
 
         public static QAQCRecord[] Findings(string xml)

@@ -62,6 +62,8 @@ INSERT INTO WELRIRIX.DD_TABLES (PRODUCTFAMILY, COMMONID, NAME, OWNER, MONIKER, C
   ('ASSETMANAGEMENT', 'AGENCYLN', 'AGENCYLN', 'ASSETMANAGEMENT', 'Welririx.AssetManagement.AgencyDefinedLine', 'Welririx.AssetManagement.BaseAsset'),
   ('ASSETMANAGEMENT', 'AGENCYSEG', 'AGENCYSEG', 'ASSETMANAGEMENT', 'Welririx.AssetManagement.AgencyDefinedSegment', 'Welririx.AssetManagement.BaseAsset'),
   ('ASSETMANAGEMENT', 'Asset', 'ASSET', 'ASSETMANAGEMENT', 'Welririx.AssetManagement.Asset', 'Welririx.AssetManagement.BaseAsset');
+-- RWKEY 1 is the placeholder definition 'NONE', left out wherever the definitions are read.
+UPDATE WELRIRIX.DD_TABLES SET FILTER = 'NOT(RWDEFN.RWKEY = 1)' WHERE NAME = 'RWDEFN';
 
 DELETE FROM WELRIRIX.DD_COLUMNS WHERE PRODUCTFAMILY NOT IN ('GIS', '*');
 INSERT INTO WELRIRIX.DD_COLUMNS (PRODUCTFAMILY, TABLECOMMONID, COMMONID, NAME, ISID, FKEY, FKEYCOLNAME) VALUES

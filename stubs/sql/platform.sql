@@ -18,9 +18,12 @@ CREATE OR REPLACE VIEW ALL_TAB_COLUMNS AS
   FROM information_schema.COLUMNS;
 
 -- Tables by product family and CommonID. The component class is CLASSNAME, else the moniker.
+-- FILTER is a condition the SQL generator adds wherever the table is used (e.g. leaving out a
+-- placeholder row), written with the table's name as its alias.
 CREATE TABLE IF NOT EXISTS DD_TABLES (
   PRODUCTFAMILY VARCHAR(60) NOT NULL, COMMONID VARCHAR(60) NOT NULL, NAME VARCHAR(60) NOT NULL,
   OWNER VARCHAR(60), MONIKER VARCHAR(128), CLASSNAME VARCHAR(128));
+ALTER TABLE DD_TABLES ADD COLUMN IF NOT EXISTS FILTER VARCHAR(200);
 
 -- Column CommonIDs that differ from the physical name (TABLECOMMONID '*': any table that has
 -- NAME), the ID columns that LoadByID matches, and foreign keys (FKEY: the moniker less
