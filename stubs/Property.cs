@@ -74,6 +74,9 @@ namespace Welririx.Property
 
     public class Address : Component, IAddress
     {
+        private AddressMap m_oMap;
+        private AddressMap Map { get { return m_oMap = m_oMap ?? AddressMapService.LoadAddressMap(); } }
+
         public object AddressKey { get { return PrimaryKey; } }
         public double GPSXCoordinate { set { SetDataValue("GPSX", value); } }
         public double GPSYCoordinate { set { SetDataValue("GPSY", value); } }
@@ -81,7 +84,7 @@ namespace Welririx.Property
         /// <summary>The address type reads as an AddressType, a coded field as an IComponentCode.</summary>
         public override object GetProperty(string commonId)
         {
-            AddressMapping mapping = AddressMapService.LoadAddressMap().GetAllMappedFields()
+            AddressMapping mapping = Map.GetAllMappedFields()
                 .FirstOrDefault(m => string.Equals(m.GetWelririxCommonID(), commonId, StringComparison.OrdinalIgnoreCase));
             if (mapping != null && mapping.PrimaryFieldType == PrimaryFieldTypeEnum.AddressType)
             {
@@ -101,7 +104,7 @@ namespace Welririx.Property
 
         public IEnumerable<string> GetAddressFieldNames()
         {
-            return AddressMapService.LoadAddressMap().GetAllMappedFields().Select(m => m.GetWelririxDBColumn());
+            return Map.GetAllMappedFields().Select(m => m.GetWelririxDBColumn());
         }
     }
 

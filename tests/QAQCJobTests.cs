@@ -15,8 +15,7 @@ namespace Welririx.GIS.Tests
             Db.Insert("PROPERTY.PARCEL", new { PRCLKEY = 1003, PRCLID = "P-102", OWNER = "Brown" });
             Db.Insert("PROPERTY.PARCEL", new { PRCLKEY = 1004, PRCLID = "P-103", OWNER = "Green" });
             var owner = new FieldMapping { Name = "OWNER", TableAlias = "PARCEL", Tag = "OWNER", Length = 60 };
-            GISRecord Parcel(int fid, int key, string id, string owner) => Gis.Record("Parcels", 5000,
-                ("FEATUREID", fid), ("COMPKEY", key), ("COMPTYPE", 5000), ("UNITID1", id), ("PARCEL_OWNER", owner));
+            GISRecord Parcel(int fid, int key, string id, string owner) => Gis.Parcel(fid, key, id, ("PARCEL_OWNER", owner));
             return Gis.Args(new[] { Gis.Layer(5000, "PARCEL", "Parcels", QAQCDataSetType.Point, owner) },
                 Parcel(1, 1001, "P-100", "Smith"),   // matches in every way
                 Parcel(2, 1002, "P-101", "Doe"),     // extended field differs

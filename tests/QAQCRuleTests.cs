@@ -100,9 +100,6 @@ namespace Welririx.GIS.Tests
             }
         }
 
-        private static GISRecord Parcel(int fid, int key, string id, params (string, object)[] more) => Gis.Record("Parcels", 5000,
-            new[] { ("FEATUREID", (object)fid), ("COMPKEY", key), ("COMPTYPE", 5000), ("UNITID1", id) }.Concat(more).ToArray());
-
         private static LayerArgs ParcelLayer(params FieldMapping[] mappings) => Gis.Layer(5000, "PARCEL", "Parcels", QAQCDataSetType.Point, mappings);
 
         [Fact]
@@ -111,7 +108,7 @@ namespace Welririx.GIS.Tests
             Db.Reset();
             Db.Insert("ASSETMANAGEMENT.COMPPT", new { COMPKEY = 1001, UNITID = "H-1" });
             var args = Gis.Args(new[] { ParcelLayer(), Gis.Layer(3, "COMPPT", "Hydrants", QAQCDataSetType.Point) },
-                Parcel(1, 0, "P-1"), Parcel(2, 0, "P-2"), Parcel(3, 0, "P-3"));
+                Gis.Parcel(1, 0, "P-1"), Gis.Parcel(2, 0, "P-2"), Gis.Parcel(3, 0, "P-3"));
 
             Result result = Gis.Run(args, 2, out string types, out string[] xml);
 
@@ -134,7 +131,7 @@ namespace Welririx.GIS.Tests
             LayerArgs moreParcels = Gis.Layer(5000, "PARCEL", "MoreParcels", QAQCDataSetType.Point);
             var args = Gis.Args(new[] { Gis.Layer(3, "COMPPT", "Hydrants", QAQCDataSetType.Point), ParcelLayer(owner), moreParcels },
                 Gis.Record("Hydrants", 3, ("FEATUREID", 1), ("COMPKEY", 0), ("COMPTYPE", 3), ("UNITID1", "H-9")),
-                Parcel(2, 0, "P-9", ("PARCEL_OWNER", "Smith")), Parcel(3, 1001, "P-1", ("PARCEL_OWNER", "Jones")),
+                Gis.Parcel(2, 0, "P-9", ("PARCEL_OWNER", "Smith")), Gis.Parcel(3, 1001, "P-1", ("PARCEL_OWNER", "Jones")),
                 Gis.Record("MoreParcels", 5000, ("FEATUREID", 4), ("COMPKEY", 0), ("COMPTYPE", 5000), ("UNITID1", "P-8")));
 
             Result result = Gis.Run(args, stepsMax, out string types, out string[] xml);

@@ -80,6 +80,10 @@ namespace Welririx.GIS.Tests
             return r;
         }
 
+        /// <summary>A feature of the "Parcels" layer, with more fields after its identity.</summary>
+        public static GISRecord Parcel(int fid, int key, string id, params (string, object)[] more) => Record("Parcels", 5000,
+            new[] { ("FEATUREID", (object)fid), ("COMPKEY", key), ("COMPTYPE", 5000), ("UNITID1", id) }.Concat(more).ToArray());
+
         /// <summary>The record, sent back to be repaired as a finding of that type.</summary>
         public static GISRecord As(this GISRecord r, DataInconsistencyType type, SyncDirectionType direction = SyncDirectionType.GISFeature)
         {
