@@ -173,6 +173,27 @@ namespace Welririx.AssetManagement.Roadway
     {
         public IBaseAsset Asset { get { return this; } }
 
+        public override Result Add() { return WithTypeKey(base.Add); }
+        public override Result Update() { return WithTypeKey(base.Update); }
+
+        /// <summary>
+        /// The GIS gives UNITTYPE as the roadway type's name (RWDEFN.RWTYPE); the row stores its
+        /// RWKEY. A name is written as its key and kept as the value afterwards; a number as it is.
+        /// </summary>
+        private Result WithTypeKey(Func<Result> write)
+        {
+            object type = GetDataValue("UNITTYPE");
+            if (!(type is string name) || int.TryParse(name, out _)) return write();
+            var values = new System.Collections.Generic.Dictionary<string, object> { { "@p0", name } };
+            Result r = new DataEngine(GetProvider()).ExecSQL("SELECT RWKEY FROM " + m_oTable.Owner + ".RWDEFN WHERE RWTYPE = @p0", values, out DataSet ds);
+            if (r.IsNoDataFound) return new Result(-1, ResultSeverity.Error, "No roadway type is named '" + name + "'.");
+            if (!r.IsSuccess) return r;
+            SetDataValue("UNITTYPE", ds.Tables[0].Rows[0][0]);
+            r = write();
+            SetDataValue("UNITTYPE", name);
+            return r;
+        }
+
         /// <summary>Versions the roadway in place: afterwards this object is the new version.</summary>
         public Result VersionRoadway(IRoadway roadway, VersionDetails details)
         {

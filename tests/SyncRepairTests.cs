@@ -103,6 +103,19 @@ namespace Welririx.GIS.Tests
         }
 
         [Fact]
+        public void BadDataStoresARoadwaysTypeNameAsItsDefinitionKey()
+        {
+            Db.Reset();
+            Db.Insert("ASSETMANAGEMENT_ROADWAY.COMPRW", new { COMPKEY = 1201, UNITID = "R-1", UNITTYPE = 3 });
+
+            QAQCRecord[] back = Gis.Sync(Gis.Record("Roads", 100, ("COMPKEY", 1201), ("UNITID", "R-1X"), ("UNITTYPE", "HWY")).As(BAD_DATA));
+
+            Assert.Null(back[0].Result);
+            Assert.Equal("R-1X|2", Value("SELECT UNITID || '|' || UNITTYPE FROM ASSETMANAGEMENT_ROADWAY.COMPRW WHERE COMPKEY = 1201"));
+            Assert.Equal("HWY", back[0].Field("UNITTYPE"));
+        }
+
+        [Fact]
         public void BadDataIsWrittenOnlyInTheGisDirectionAndOnlyWithTheRequiredAddressFields()
         {
             Db.Reset();
