@@ -72,7 +72,8 @@ namespace Welririx.GIS
         public QAQCDataSetType Datasettype { get; set; }
 
         /// <summary>
-        /// True when another user held the layer's lock at step 1; steps 2 to 4 then skip it.
+        /// True when another user held the layer's lock at step 1, or a failed step 1 did not
+        /// reach its type; steps 2 to 4 then skip it.
         /// </summary>
         [XmlAttribute]
         public bool IsLayerBusy { get; set; }

@@ -113,6 +113,10 @@ namespace Welririx.GIS
                         bBusy = (bool)m_oHtBusys[curLayer.WelririxObjtype];
                     else
                         busyObj.CheckStatus(curLayer.WelririxObjtype, out bBusy);
+                    // Busy layers are recorded too, so PopulateMirTable and the query loop below
+                    // skip them. The flag is stored before the lock is taken, so a failure below
+                    // still releases it.
+                    m_oHtBusys[curLayer.WelririxObjtype] = bBusy;
                     if (!bBusy)
                     {
                         result += busyObj.SetStatus(curLayer.WelririxObjtype, true);
@@ -139,9 +143,6 @@ namespace Welririx.GIS
                         result += oQAQC.CreateMirColumnsForLayer(curLayer);
 
                     }
-                    // Busy layers are recorded too, so PopulateMirTable and the query loop below
-                    // skip them.
-                    m_oHtBusys[curLayer.WelririxObjtype] = bBusy;
                 }
                 if (result.IsSuccess)
                 {
@@ -218,10 +219,11 @@ namespace Welririx.GIS
             catch (Exception ex)
             {
                 result += new Result(1027, ResultSeverity.ERROR, "Exception in " + sMethod + ". " + ex.Message);
+                // A type that the lock loop did not reach was never locked by this call.
                 for (int i = 0; i < args.LayerArgsList.Count; i++)
                 {
                     LayerArgs curLayer = args.LayerArgsList[i];
-                    if (!Convert.ToBoolean(m_oHtBusys[curLayer.WelririxObjtype]))
+                    if (m_oHtBusys.ContainsKey(curLayer.WelririxObjtype) && !Convert.ToBoolean(m_oHtBusys[curLayer.WelririxObjtype]))
                         result += busyObj.SetStatus(curLayer.WelririxObjtype, false);
                 }
             }
@@ -240,11 +242,11 @@ namespace Welririx.GIS
             IAccessUser oAccessUser = UserSecurityService.CurrentUser;
             IMIRRUNTIME busyObj = ServerApplication.NewComponent("Welririx.GIS.MIRRUNTIME", oAccessUser) as IMIRRUNTIME;
             _QAQCArgs = args;
+            Hashtable busyTable = new Hashtable();
 
             try
             {
                 bool bBusy = false;
-                Hashtable busyTable = new Hashtable();
                 for (int i = 0; i < args.LayerArgsList.Count && result.IsSuccess; i++)
                 {
                     LayerArgs oLayerArgs = args.LayerArgsList[i];
@@ -290,10 +292,12 @@ namespace Welririx.GIS
             {
                 result += new Result(1027, ResultSeverity.ERROR, "Exception in " + sMethod + ". " + ex.Message);
                 // Only locks taken by this call are released. Layers that were already busy belong
-                // to another user and are left alone.
+                // to another user and are left alone, and so are layers of a type the loop did not
+                // reach, which are marked busy so that step 4 leaves them alone too.
                 for (int i = 0; i < args.LayerArgsList.Count; i++)
                 {
                     LayerArgs curLayer = args.LayerArgsList[i];
+                    curLayer.IsLayerBusy = !busyTable.ContainsKey(curLayer.WelririxObjtype) || Convert.ToBoolean(busyTable[curLayer.WelririxObjtype]);
                     if (!curLayer.IsLayerBusy)
                     {
                         result += busyObj.SetStatus(curLayer.WelririxObjtype, false);
@@ -342,9 +346,9 @@ namespace Welririx.GIS
             }
 
             string sTransaction = "InsertQAQC";
-            // This assignment replaces the Init results above, so from here on only the
-            // transaction outcome counts.
-            result = m_oProvider.BeginTransaction(sTransaction);
+            // A failed Init stops the population before a transaction is begun.
+            if (result.IsSuccess)
+                result += m_oProvider.BeginTransaction(sTransaction);
 
             if (result.IsSuccess)
             {
@@ -586,7 +590,7 @@ namespace Welririx.GIS
                     // owns it, and copying it would overwrite that state.
                     oCurrentVersionIndicator.SyncDirection = SyncDirectionType.None;
                 }
-                object key = keyField.Value;
+                object key = keyField?.Value;
                 try
                 {
                     oComp = Utilities.BuildEmptyInventory(record.Comptype, oAccessUser, ServerApplication.SysConfig.Culture.Name);
@@ -652,7 +656,7 @@ namespace Welririx.GIS
                         record.Result = result.Description;
                         // Restores the pre-repair key, so the returned XML does not point at a
                         // record that was rolled back.
-                        keyField.Value = key;
+                        keyField?.Value = key;
                     }
                     // Reset for the next record. The value returned at the end therefore holds
                     // only failures from rollbacks in the catch block, not per-record failures,
@@ -666,7 +670,7 @@ namespace Welririx.GIS
                         result += oComp.RollBackTransaction(sTransaction);
                     }
                     record.Result = ex.Message;
-                    keyField.Value = key;
+                    keyField?.Value = key;
                 }
             }
             QAQCRecords oQAQCRecords = new QAQCRecords();
@@ -1710,6 +1714,8 @@ namespace Welririx.GIS
                         comptype1 = oMainComp1.AssetType.AssetType;
                     }
                 }
+                else
+                    result += tmpResult1;
                 #endregion MAINCOMP1 / UNITID
 
                 #region MAINCOMP2 / UNITID2
@@ -1765,6 +1771,8 @@ namespace Welririx.GIS
                         comptype2 = oMainComp2.AssetType.AssetType;
                     }
                 }
+                else
+                    result += tmpResult2;
                 #endregion MAINCOMP2 / UNITID2
             }
             catch (Exception ex)

@@ -318,7 +318,7 @@ namespace Welririx.GIS
                         DateTime d = (DateTime)field.Value;
                         // The value is sent as an MM/dd/yyyy literal, which SQL Server reads
                         // according to the session date format. The time of day is dropped.
-                        sDt = d.ToString("MM/dd/yyyy");
+                        sDt = d.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                         sColVals = sColVals + ",'" + sDt + "'";
                     }
                     else
@@ -326,7 +326,7 @@ namespace Welririx.GIS
                         if (Utilities.IsEmptyValue(field.Value)) continue;
                         // The dd/MM/yyyy text and the to_date mask must agree. The time of day is
                         // dropped.
-                        string sDto = ((DateTime)field.Value).ToString("dd/MM/yyyy");
+                        string sDto = ((DateTime)field.Value).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                         sDate = "to_date('" + sDto + "', 'dd/MM/yyyy')";
                         sColVals = sColVals + "," + sDate;						
                     }
@@ -430,13 +430,13 @@ namespace Welririx.GIS
                             string sDt = "";
                             if (Utilities.IsEmptyValue(field.Value)) continue;
                             DateTime d = (DateTime)field.Value;
-                            sDt = d.ToString("MM/dd/yyyy");
+                            sDt = d.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                             sColVals = sColVals + ",'" + sDt + "'";
                         }
                         else
                         {
                             if (Utilities.IsEmptyValue(field.Value)) continue;
-                            string sDto = ((DateTime)field.Value).ToString("dd/MM/yyyy");
+                            string sDto = ((DateTime)field.Value).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                             sDate = "to_date('" + sDto + "', 'dd/MM/yyyy')";
                             sColVals = sColVals + "," + sDate;
                         }
@@ -1268,9 +1268,9 @@ namespace Welririx.GIS
                         if (string.Compare(column.Name, tableName, true) == 0)
                         {
                             // A dotted mapping gets a join only when the named column has a
-                            // foreign key. A column without a key ends the search with no join
-                            // added.
-                            if ((column.FKey != null) && (column.FKey.Trim() != ""))
+                            // foreign key, and only once for that key. A column without a key ends
+                            // the search with no join added.
+                            if ((column.FKey != null) && (column.FKey.Trim() != "") && !processedMonikers.Contains("Welririx." + column.FKey))
                             {
                                 string foreignObject = "Welririx." + column.FKey;
                                 IComponent oExtObj = ServerApplication.NewComponent(foreignObject, oComp.UserInfo);
@@ -1590,7 +1590,7 @@ namespace Welririx.GIS
                         name = parts[1];
                         SchemaTable tbl = oComp.GetTheSchemaTable();
                         SchemaColumn column = tbl.Columns.GetByName(tableName);
-                        if (column != null && column.FKey != "")
+                        if (column != null && column.FKey != null && column.FKey != "")
                         {
                             string foreignObject = "Welririx." + column.FKey;
                             IComponent oExtObj = ServerApplication.NewComponent(foreignObject, oComp.UserInfo);

@@ -136,7 +136,7 @@ namespace Welririx.GIS
 						m_sMirUnitID1, m_sMirUnitID1, m_sMirProductFamily, m_sMirComp, 
 						m_sLayerName, sFeatureClass, m_sMirUnitID1, m_sMirUnitID1);
 					DataSet ds = null;
-					result = this.m_dEngine.ExecSQL(sSQL, out ds);
+					result += this.m_dEngine.ExecSQL(sSQL, out ds);
                     // += keeps the exec result, so a failure in either step is reported.
                     result += this.ConvertDataSetToGISRecords(ds, dt, DataInconsistencyType.CurrentFlagMissed, records);
 				}

@@ -171,9 +171,9 @@ namespace Welririx.GIS
                           m_sMirUnitID1, m_sMirUnitID1);
 
                     DataSet oResult = null;
-                    // ExecSQL's result replaces the base result, so any warning from
-                    // base.QueryVersionSetup is not carried forward.
-                    ecRslt = m_dEngine.ExecSQL(sSQL, out oResult);
+                    // ExecSQL's result is added to the base result, so a failure of
+                    // base.QueryVersionSetup is carried forward.
+                    ecRslt += m_dEngine.ExecSQL(sSQL, out oResult);
                     ecRslt += ConvertDataSetToGISRecords(oResult, oSchemaTable,
                         DataInconsistencyType.VersionDiscrepancy, records);
                 }

@@ -100,8 +100,10 @@ namespace Welririx.GIS
                 if ((nKey ?? 0) == 0)
                 {
                     oItem.SetDataValue("UNITID", sID);
-                    ecRslt = oItem.LoadByID();
-                    if (ecRslt == Result.Success)
+                    var oLoad = oItem.LoadByID();
+                    if (!oLoad.IsNoDataFound)
+                        ecRslt += oLoad;
+                    if (oLoad == Result.Success)
                     {
                         //The id is still here
                         oRecord.DataInconsistencyType = DataInconsistencyType.VersionInconsistency;
@@ -110,8 +112,10 @@ namespace Welririx.GIS
                 else
                 {
                     oItem.SetDataValue("COMPKEY", nKey);
-                    ecRslt = oItem.LoadByKey();
-                    if (ecRslt == Result.Success)
+                    var oLoad = oItem.LoadByKey();
+                    if (!oLoad.IsNoDataFound)
+                        ecRslt += oLoad;
+                    if (oLoad == Result.Success)
                     {
                         //The key is still here
                         var sIDMir = oItem.GetDataValue("UNITID").ToString();
@@ -155,7 +159,7 @@ namespace Welririx.GIS
                           m_sMirUnitID1, m_sMirUnitID1);
 
                     DataSet oResult = null;
-                    ecRslt = m_dEngine.ExecSQL(sSQL, out oResult);
+                    ecRslt += m_dEngine.ExecSQL(sSQL, out oResult);
                     ecRslt += ConvertDataSetToGISRecords(oResult, oSchemaTable,
                         DataInconsistencyType.VersionDiscrepancy, records);
                 }

@@ -149,6 +149,57 @@ namespace Welririx.GIS.Tests
             Assert.Equal(0L, Db.Scalar("SELECT COUNT(*) FROM ALL_TAB_COLUMNS WHERE TABLE_NAME = 'MIRCOMP' AND COLUMN_NAME = 'PARCEL_OWNER'"));
         }
 
+        [Fact]
+        public void AFailedRunReleasesItsOwnLockAndNotAnotherUsers()
+        {
+            Db.Reset();
+            Db.Insert("GIS.MIRRUNTIME", new { MIRRUNTIMEKEY = 1, COMPTYPE = 3, BUSY = "Y" });
+            // The first layer names no inventory table, so the run fails before it reaches the hydrants.
+            var args = Gis.Args(new[] { Gis.Layer(5000, "NOSUCHTABLE", "Parcels", QAQCDataSetType.Point),
+                Gis.Layer(3, "COMPPT", "Hydrants", QAQCDataSetType.Point) });
+
+            Result result = new QAQCAndSync().PerformQAQC(args, out string types, out string[] xml);
+
+            Assert.False(result.IsSuccess);
+            Assert.Equal("N", Db.Scalar("SELECT BUSY FROM GIS.MIRRUNTIME WHERE COMPTYPE = 5000"));
+            Assert.Equal("Y", Db.Scalar("SELECT BUSY FROM GIS.MIRRUNTIME WHERE COMPTYPE = 3"));
+        }
+
+        /// <summary>
+        /// Two dotted mappings read the parcel of a property through its one foreign key, and a
+        /// date mapping is compared to the day whatever the date separator of the server's culture.
+        /// </summary>
+        [Fact]
+        public void ExtendedFieldsThroughOneForeignKeyAndOfDatesAreCompared()
+        {
+            Db.Reset();
+            CultureInfo saved = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var due = new DateTime(2030, 1, 31);
+                Db.Insert("PROPERTY.PARCEL", new { PRCLKEY = 1001, PRCLID = "P-1", OWNER = "Smith", ZONING = "R1" });
+                Db.Insert("PROPERTY.PROPERTY", new { PROPKEY = 1001, PROPID = "X-1", PRCLKEY = 1001, EXPDATE = due });
+                Db.Insert("PROPERTY.PROPERTY", new { PROPKEY = 1002, PROPID = "X-2", PRCLKEY = 1001, EXPDATE = due });
+                Db.Insert("PROPERTY.PROPERTY", new { PROPKEY = 1003, PROPID = "X-3", PRCLKEY = 1001, EXPDATE = due });
+                FieldMapping Mapping(string name, string tag, ushort type) => new FieldMapping { Name = name, TableAlias = "PROPERTY", Tag = tag, Type = type, Length = 30 };
+                GISRecord Feature(int fid, string owner, DateTime expires) => Gis.Record("Properties", 5002, ("FEATUREID", fid), ("COMPKEY", 1000 + fid),
+                    ("COMPTYPE", 5002), ("UNITID1", "X-" + fid), ("PROPERTY_POWNER", owner), ("PROPERTY_PZONING", "R1"), ("PROPERTY_EXPDATE", expires));
+                var args = Gis.Args(new[] { Gis.Layer(5002, "PROPERTY", "Properties", QAQCDataSetType.Point,
+                        Mapping("PRCLKEY.OWNER", "POWNER", 8), Mapping("PRCLKEY.ZONING", "PZONING", 8), Mapping("EXPDATE", "EXPDATE", 7)) },
+                    Feature(1, "Smith", due), Feature(2, "Doe", due), Feature(3, "Smith", due.AddDays(1)));
+
+                Result result = new QAQCAndSync().PerformQAQC(args, out string types, out string[] xml);
+
+                Assert.True(result.IsSuccess, result.Description);
+                Assert.Equal("2,3", Gis.Findings(xml[0]).Ids(DataInconsistencyType.ExtendedField));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = saved;
+            }
+        }
+
         /// <summary>
         /// Rows whose current-version flag is not Y leave the mirror. Features 1 and 2 share X-100,
         /// where 2 holds the old version 1005; features 4 and 5 share X-102, where 4 has no key.
