@@ -152,7 +152,7 @@ namespace Welririx.GIS
                 ArrayList records = new ArrayList();
                 // One entry per layer, in LayerArgsList order. Busy layers get the lock message
                 // instead of a success message.
-                WelririxType[] ht = new WelririxType[args.LayerArgsList.Count];
+                WelririxType[] typeStatuses = new WelririxType[args.LayerArgsList.Count];
                 for (int i = 0; i < args.LayerArgsList.Count && result.IsSuccess; i++)
                 {
                     LayerArgs curLayer = args.LayerArgsList[i];
@@ -171,12 +171,12 @@ namespace Welririx.GIS
                         // Add the lock error result
                         welririxType.Result = string.Format("Another user has locked this layer for processing - on welririx type {0}.", curLayer.WelririxObjtype);
                     }
-                    ht[i] = welririxType;
+                    typeStatuses[i] = welririxType;
                 }
                 if (result.IsSuccess)
                 {
                     WelririxTypes welririxTypes = new WelririxTypes();
-                    welririxTypes.Items = ht;
+                    welririxTypes.Items = typeStatuses;
                     xmlWelririxTypes = welririxTypes.StoreToString();
                     xml = ConvertToXML(records);
                 }
@@ -207,8 +207,8 @@ namespace Welririx.GIS
                     {
                         // Mapped columns are named "<table>_<tag>". For example, table "PARCEL"
                         // with tag "OWNER" gives "PARCEL_OWNER".
-                        string sSBQAQCtype = string.Format("{0}_{1}", curLayer.WelririxTableName, curLayer.Mappings[j].Tag);
-                        result += oQAQC.RemoveMappedColumnsByType(sSBQAQCtype);
+                        string sMappedColumn = string.Format("{0}_{1}", curLayer.WelririxTableName, curLayer.Mappings[j].Tag);
+                        result += oQAQC.RemoveMappedColumnsByType(sMappedColumn);
                     }
 
                     if (!Convert.ToBoolean(m_oHtBusys[curLayer.WelririxObjtype]))
@@ -448,7 +448,7 @@ namespace Welririx.GIS
                 ServerApplication.NewComponent("Welririx.GIS.MIRRUNTIME", oAccessUser);
 
                 ArrayList records = new ArrayList();
-                WelririxType[] ht = new WelririxType[args.LayerArgsList.Count];
+                WelririxType[] typeStatuses = new WelririxType[args.LayerArgsList.Count];
                 for (int i = 0; i < args.LayerArgsList.Count && result.IsSuccess; i++)
                 {
                     LayerArgs layerArgs = args.LayerArgsList[i];
@@ -467,13 +467,13 @@ namespace Welririx.GIS
                         // Add the lock error result
                         welririxType.Result = string.Format("Another user has locked this layer for processing - on welririx type {0}.", layerArgs.WelririxObjtype);
                     }
-                    ht[i] = welririxType;
+                    typeStatuses[i] = welririxType;
                 }
 
                 if (result.IsSuccess)
                 {
                     WelririxTypes welririxTypes = new WelririxTypes();
-                    welririxTypes.Items = ht;
+                    welririxTypes.Items = typeStatuses;
                     xmlWelririxTypes = welririxTypes.StoreToString();
                     xml = ConvertToXML(records);
                 }
@@ -525,8 +525,8 @@ namespace Welririx.GIS
                     }
                     for (int j = 0; j < curLayer.Mappings.Count && result.IsSuccess; j++)
                     {
-                        string sSBQAQCtype = string.Format("{0}_{1}", curLayer.WelririxTableName, curLayer.Mappings[j].Tag);
-                        result += oQAQC.RemoveMappedColumnsByType(sSBQAQCtype);
+                        string sMappedColumn = string.Format("{0}_{1}", curLayer.WelririxTableName, curLayer.Mappings[j].Tag);
+                        result += oQAQC.RemoveMappedColumnsByType(sMappedColumn);
                     }
 
                     if (!curLayer.IsLayerBusy)
@@ -1374,7 +1374,7 @@ namespace Welririx.GIS
         }
 
         /**
-         * Given a populated GDeSyncRecord and a Welririx Inventory object, sets the
+         * Given a populated GISRecord and a Welririx Inventory object, sets the
          * primary values of the latter so that the object can be saved to the database.
          */
         private Result SetPrimaryValues(GISRecord record, IComponent oComp)
@@ -1642,8 +1642,8 @@ namespace Welririx.GIS
 
         /**
          * Ensures the existence of two components specified in the MAINCOMP field
-         * of the GDeSyncRecord.  If they do not exist, this function creates them
-         * with the UNITID specified in the GDeSyncRecord.
+         * of the GISRecord.  If they do not exist, this function creates them
+         * with the UNITID specified in the GISRecord.
          */
         private Result CreateEndPoints(GISRecord record, ref int key1, ref int key2, ref int comptype1, ref int comptype2)
         {

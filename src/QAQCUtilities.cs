@@ -39,11 +39,11 @@ namespace Welririx.GIS
                         // ADDRKEY is read before the mapping check, so it is applied even though
                         // the address map has no entry for it; a value that does not parse as an
                         // int is skipped silently.
-                        int ddrKey = 0;
+                        int addrKey = 0;
 
-                        if (int.TryParse(Convert.ToString(field.Value), out ddrKey))
+                        if (int.TryParse(Convert.ToString(field.Value), out addrKey))
                         {
-                            oAddress.SetProperty("AddressKey", ddrKey);
+                            oAddress.SetProperty("AddressKey", addrKey);
                         }
                     }
 

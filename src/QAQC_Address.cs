@@ -480,7 +480,7 @@ namespace Welririx.GIS
         #region SQL
         public override Result PopulateMirRecord(GISRecord record)
         {
-            string str = @"QAQC_Address.PopulateMirRecord";
+            string sMethodName = @"QAQC_Address.PopulateMirRecord";
 
             Result rtn = Result.Success;
 
@@ -622,10 +622,10 @@ namespace Welririx.GIS
 
             if (!rtn.IsSuccess)
             {
-                string FMT = "Exception in" + str + rtn.Description;
+                string sError = "Exception in" + sMethodName + rtn.Description;
                 // A failed insert is turned into an exception, so the caller never receives a
                 // failing Result from this method.
-                throw new Exception(FMT);
+                throw new Exception(sError);
             }
 
             return rtn;
@@ -633,7 +633,7 @@ namespace Welririx.GIS
 
         public override Result PopulateMirRecords(List<GISRecord> records)
         {
-            string str = @"QAQC_Address.PopulateMirRecord";
+            string sMethodName = @"QAQC_Address.PopulateMirRecord";
 
             Result rtn = Result.Success;
 
@@ -773,8 +773,8 @@ namespace Welririx.GIS
 
             if (!rtn.IsSuccess)
             {
-                string FMT = "Exception in" + str + rtn.Description;
-                throw new Exception(FMT);
+                string sError = "Exception in" + sMethodName + rtn.Description;
+                throw new Exception(sError);
             }
 
             return rtn;

@@ -267,7 +267,7 @@ namespace Welririx.GIS
                 sCols = "( LAYERNAME";
                 sColVals = "( '" + EscapeSqlLiteral(record.LayerName) + "' ";
             }
-            string sUnitTypeValue = " ";
+            string sBlankValue = " ";
 
             ProcessAbsentPrifields(record);
 
@@ -302,7 +302,7 @@ namespace Welririx.GIS
                     // An empty string is stored as a single space. The text comparison in
                     // AddExtendedFields treats a null source as equal to that space.
                     if (field.Value.ToString().Length == 0)
-                        field.Value = sUnitTypeValue;
+                        field.Value = sBlankValue;
 
                     sColVals = sColVals + ",'" + field.Value.ToString().Replace("'", "''") + "'";
                 }
@@ -388,7 +388,7 @@ namespace Welririx.GIS
                     sCols = "( LAYERNAME";
                     sColVals = "( '" + EscapeSqlLiteral(record.LayerName) + "' ";
                 }
-                string sUnitTypeValue = " ";
+                string sBlankValue = " ";
 
                 ProcessAbsentPrifields(record);
 
@@ -418,7 +418,7 @@ namespace Welririx.GIS
                     if (sColType == "VARCHAR")
                     {
                         if (field.Value.ToString().Length == 0)
-                            field.Value = sUnitTypeValue;
+                            field.Value = sBlankValue;
 
                         sColVals = sColVals + ",'" + field.Value.ToString().Replace("'", "''") + "'";
                     }
@@ -1175,13 +1175,13 @@ namespace Welririx.GIS
                 // Extended-field conditions are built before the joins are added. When none apply,
                 // for example when only version flags are mapped, the SQL is cleared so that the
                 // caller skips execution.
-                string sFiledOpOpOpOp = AddExtendedFields(oComp, oSelect, mFieldMapps, oTbl.ProductFamily, oTbl.CommonID);
-                if (sFiledOpOpOpOp.Trim() != "")
+                string sExtendedFields = AddExtendedFields(oComp, oSelect, mFieldMapps, oTbl.ProductFamily, oTbl.CommonID);
+                if (sExtendedFields.Trim() != "")
                 {
                     // Add schema first - using the select collection
                     oRes += AddExtendedFieldSchema(oComp, oTbl, mFieldMapps, ref m_sFinal_Statement);
                     // Then add the fields themselves
-                    m_sFinal_Statement += sFiledOpOpOpOp;
+                    m_sFinal_Statement += sExtendedFields;
                     sSQL = m_sFinal_Statement;
                 }
                 else

@@ -125,7 +125,7 @@ namespace Welririx.GIS
 			{
 				try
 				{
-                    SchemaTable dt = oComp.GetTheSchemaTable();
+                    SchemaTable oSchemaTable = oComp.GetTheSchemaTable();
 					// Single quotes are doubled because the feature class is inserted inside a
 					// quoted SQL literal.
 					string sFeatureClass = Convert.ToString((object)_layerArgs.FeatureClass).Replace("'", "''");
@@ -138,7 +138,7 @@ namespace Welririx.GIS
 					DataSet ds = null;
 					result += this.m_dEngine.ExecSQL(sSQL, out ds);
                     // += keeps the exec result, so a failure in either step is reported.
-                    result += this.ConvertDataSetToGISRecords(ds, dt, DataInconsistencyType.CurrentFlagMissed, records);
+                    result += this.ConvertDataSetToGISRecords(ds, oSchemaTable, DataInconsistencyType.CurrentFlagMissed, records);
 				}
 				catch(Exception ex)
 				{

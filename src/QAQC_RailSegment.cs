@@ -124,11 +124,11 @@ namespace Welririx.GIS
 			// the other IDs alone.
 			if (this.LayerHasParlineNo())
 			{
-				var m_sMirUnitTyp1 = string.Format(@"{0}.{1}", MirCommonID, m_sMirParlineNo);
-				var m_sUnitType1 = string.Format(@"{0}.{1}", CommonID, m_sParlineNo);
+				var sMirColName = string.Format(@"{0}.{1}", MirCommonID, m_sMirParlineNo);
+				var sColName = string.Format(@"{0}.{1}", CommonID, m_sParlineNo);
 				// EqualSimilarTo is used for matching, while WhereDiffParLineNo uses NotEqual, so
 				// the two conditions are not strict opposites.
-				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, m_sMirUnitTyp1, ComparisonOperator.EqualSimilarTo, ProductFamily, m_sUnitType1));
+				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, sMirColName, ComparisonOperator.EqualSimilarTo, ProductFamily, sColName));
 			}
 		}
 		/// <summary>
@@ -139,9 +139,9 @@ namespace Welririx.GIS
 		{
 			if (this.LayerHasParlineNo())
 			{
-				var m_sMirUnitTyp1 = string.Format(@"{0}.{1}", MirCommonID, m_sMirParlineNo);
-				var m_sUnitType1 = string.Format(@"{0}.{1}", CommonID, m_sParlineNo);
-				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, m_sMirUnitTyp1, ComparisonOperator.NotEqual, ProductFamily, m_sUnitType1));
+				var sMirColName = string.Format(@"{0}.{1}", MirCommonID, m_sMirParlineNo);
+				var sColName = string.Format(@"{0}.{1}", CommonID, m_sParlineNo);
+				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, sMirColName, ComparisonOperator.NotEqual, ProductFamily, sColName));
 			}
 		}
  

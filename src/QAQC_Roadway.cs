@@ -320,7 +320,7 @@ namespace Welririx.GIS
         }
 
         /// <summary>
-        /// This method is used to initialize where statement for querying Welririx Rowday data
+        /// This method is used to initialize where statement for querying Welririx Roadway data
         /// </summary>
         /// <param name="oWhere">column collection to save where statement</param>
         /// <returns>result status</returns>
@@ -333,28 +333,28 @@ namespace Welririx.GIS
 		{
 			if (this.LayerHasUnitTypes())
 			{
-				var m_sMirUnitTyp1 = string.Format(@"{0}.{1}", this.MirCommonID, m_sMirUnittype);
+				var sMirColName = string.Format(@"{0}.{1}", this.MirCommonID, m_sMirUnittype);
 				// The unit type is compared against the roadway type column of the
 				// roadway-definition table, not the component's own column.
-				var m_sUnitType1 = string.Format(@"{0}.{1}", this.m_sRwDefnType, this.m_sRwDefnType);
-				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, m_sMirUnitTyp1, ComparisonOperator.EqualSimilarTo, this.ProductFamily, m_sUnitType1));
+				var sColName = string.Format(@"{0}.{1}", this.m_sRwDefnType, this.m_sRwDefnType);
+				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, sMirColName, ComparisonOperator.EqualSimilarTo, this.ProductFamily, sColName));
 
 
 
 			}
 		}
 		/// <summary>
-		/// This method is used to initialize where statement for querying Welririx Rowday data
+		/// This method is used to initialize where statement for querying Welririx Roadway data
 		/// </summary>
 		/// <param name="oWhere">column collection to save where statement</param>
 		protected override void WhereDiffUnittype(DBOperativeCollection oWhere)
 		{
 			if (this.LayerHasUnitTypes())
 			{
-				var m_sMirUnitTyp1 = string.Format(@"{0}.{1}", this.MirCommonID, m_sMirUnittype);
+				var sMirColName = string.Format(@"{0}.{1}", this.MirCommonID, m_sMirUnittype);
 
-				var m_sUnitType1 = string.Format(@"{0}.{1}", this.m_sRwDefnType, this.m_sRwDefnType);
-				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, m_sMirUnitTyp1, ComparisonOperator.NotEqual, this.ProductFamily, m_sUnitType1));
+				var sColName = string.Format(@"{0}.{1}", this.m_sRwDefnType, this.m_sRwDefnType);
+				oWhere.Add(new IDOperativeByCommonID(m_sMirProductFamily, sMirColName, ComparisonOperator.NotEqual, this.ProductFamily, sColName));
 			}
 		}
 		protected override void WhereUnittype(DBOperativeCollection oWhere)
