@@ -70,11 +70,8 @@ namespace Welririx.GIS
         {
             m_oHtBusys = new Hashtable();
             IAccessUser oAccessUser = UserSecurityService.CurrentUser;
-            CDBProvider provider;
-            ServerApplication.GetProvider(oAccessUser.ProviderName, out provider);
-            m_oProvider = provider;
-            Assembly assembly = Assembly.Load("QAQC");
-            m_oAssembly = assembly;
+            ServerApplication.GetProvider(oAccessUser.ProviderName, out m_oProvider);
+            m_oAssembly = Assembly.Load("QAQC");
         }
 
         /// <summary>
@@ -1155,7 +1152,7 @@ namespace Welririx.GIS
                                 result += oRoadway.VersionRoadway(oRoadway, oVersionDetail);
                                 // A roadway versions in place, so the key is read back from the
                                 // same object.
-                                if (result.IsSuccess && result.IsSuccess)
+                                if (result.IsSuccess)
                                 {
                                     GISField field = record.FindField("COMPKEY");
                                     if (field != null)
@@ -1811,7 +1808,7 @@ namespace Welririx.GIS
         {
             string[] xml = new string[1];
             QAQCRecords qaqcRecs = BuildQAQCRecords(records, 0, records.Count);
-            xml[0] = (string)qaqcRecs.StoreToString();
+            xml[0] = qaqcRecs.StoreToString();
             return xml;
         }
 

@@ -282,7 +282,7 @@ namespace Welririx.GIS
                     int key = Int32.Parse(field.Value.ToString());
                     if (key != 0 && key < 1000)
                     {
-                        field.Value = (int)0;
+                        field.Value = 0;
                     }
                 }
 
@@ -292,7 +292,7 @@ namespace Welririx.GIS
                     int comptype = Int32.Parse(field.Value.ToString());
                     if (comptype > 5002)
                     {
-                        field.Value = (int)0;
+                        field.Value = 0;
                     }
                 }
 
@@ -401,7 +401,7 @@ namespace Welririx.GIS
                         int key = Int32.Parse(field.Value.ToString());
                         if (key != 0 && key < 1000)
                         {
-                            field.Value = (int)0;
+                            field.Value = 0;
                         }
                     }
 
@@ -410,7 +410,7 @@ namespace Welririx.GIS
                         int comptype = Int32.Parse(field.Value.ToString());
                         if (comptype > 5002)
                         {
-                            field.Value = (int)0;
+                            field.Value = 0;
                         }
                     }
 
@@ -1762,8 +1762,7 @@ namespace Welririx.GIS
 
         protected string Union(string sSQL)
         {
-            string result = m_sFinal_Statement + " UNION " + sSQL;
-            return result;
+            return m_sFinal_Statement + " UNION " + sSQL;
         }
 
         protected virtual Result PrepareSelectMirTblOperatives(DBOperativeCollection oSelect, string sProductFamily, string sCommonID)
@@ -2083,15 +2082,13 @@ namespace Welririx.GIS
 		}
         private string GetExtendedFieldName(string fieldName)
         {
-            string sExtdfield = "";
             // Mir column names are capped at 30 characters. Each pass drops the second character,
             // so a 33-character name loses characters 2, 3 and 4 and keeps its first letter. Two
             // long names that share a first letter and a tail can therefore map to the same
             // column.
             while (fieldName.Length > 30)
             {
-                sExtdfield = fieldName.Substring(0, 1) + fieldName.Substring(2);
-                fieldName = sExtdfield;
+                fieldName = fieldName.Substring(0, 1) + fieldName.Substring(2);
             }
             return fieldName;
         }
