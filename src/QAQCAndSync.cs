@@ -359,7 +359,7 @@ namespace Welririx.GIS
                         GISRecord oRecord = args.Records[i];
                         if (Convert.ToBoolean(m_oHtBusys[oRecord.Comptype]))
                             continue;
-                        if (oRecord.Comptype != 5001)
+                        if (oRecord.Comptype != WelririxType.ADDRESS)
                         {
                             oRecordsNotType5001.Add(oRecord);
                         }
@@ -547,13 +547,13 @@ namespace Welririx.GIS
         {
             switch (record.Comptype)
             {
-                case 5000:
+                case WelririxType.PARCEL:
                     return "CURRPRCL";
-                case 5001:
+                case WelririxType.ADDRESS:
                     return "CURRADDR";
-                case 5002:
+                case WelririxType.PROPERTY_INFORMATION:
                     return "CURRPROP";
-                case 100:
+                case WelririxType.ROAD:
                     return "ISCURRENT";
                 default:
                     return "";

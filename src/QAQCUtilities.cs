@@ -135,25 +135,25 @@ namespace Welririx.GIS
             // Fixed component types take priority over geometry. Type 5001 maps by culture name
             // only for en-US, en-AU, en-CA, en-GB and en-NZ; any other culture falls through to
             // the geometry check.
-            if (lComptype == 100)
+            if (lComptype == WelririxType.ROAD)
                 return "Roadway";
             else if (lComptype == 68)
                 return "StreetSegment";
             else if (lComptype == 89)
                 return "RailSegment";
-            else if (lComptype == 5000)
+            else if (lComptype == WelririxType.PARCEL)
                 return "Parcel";
-            else if (lComptype == 5002)
+            else if (lComptype == WelririxType.PROPERTY_INFORMATION)
                 return "Property";
-            else if ((lComptype == 5001) && (sCultureName == "en-US"))
+            else if ((lComptype == WelririxType.ADDRESS) && (sCultureName == "en-US"))
                 return "USAddress";
-            else if ((lComptype == 5001) && (sCultureName == "en-AU"))
+            else if ((lComptype == WelririxType.ADDRESS) && (sCultureName == "en-AU"))
                 return "AUAddress";
-            else if ((lComptype == 5001) && (sCultureName == "en-CA"))
+            else if ((lComptype == WelririxType.ADDRESS) && (sCultureName == "en-CA"))
                 return "CAAddress";
-            else if ((lComptype == 5001) && (sCultureName == "en-GB"))
+            else if ((lComptype == WelririxType.ADDRESS) && (sCultureName == "en-GB"))
                 return "GBAddress";
-            else if ((lComptype == 5001) && (sCultureName == "en-NZ"))
+            else if ((lComptype == WelririxType.ADDRESS) && (sCultureName == "en-NZ"))
                 return "NZAddress";
             else if (lComptype >= 1000 && lComptype < 5000)
             {
